@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+using System.Windows;
+
+/// <summary>
+/// Declares no members, so it carries no state or behaviour.
+/// </summary>
+internal class ILLicenseModule
+{
+}
