@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using DorsaLor.Util;
 
 namespace DorsaLor.Common
 {
@@ -10,7 +11,7 @@ namespace DorsaLor.Common
     /// Writes the exception, info and record logs under a Logs folder in the current directory, and
     /// rotates any file past 500 KB.
     /// </summary>
-    class LoggerUtil
+    public class LoggerUtil
     {
         private static object _lock = new object();
         public static void WriteErrorWithLog(Exception error)

@@ -1,3 +1,4 @@
+using DorsaLor.Common;
 using DorsaLor.Util;
 using System;
 using System.Collections.Generic;
@@ -110,7 +111,7 @@ namespace DorsaLor.Model
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteError(ex);
+                                LoggerUtil.WriteErrorWithLog(ex);
                             }
 
                         }
@@ -121,7 +122,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
 
         }
@@ -156,7 +157,7 @@ namespace DorsaLor.Model
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteError(ex);
+                                LoggerUtil.WriteErrorWithLog(ex);
                             }
                         }
                         mytransaction.Commit();
@@ -165,7 +166,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
         }
 
@@ -202,7 +203,7 @@ namespace DorsaLor.Model
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteError(ex);
+                                LoggerUtil.WriteErrorWithLog(ex);
                             }
 
                         }
@@ -212,7 +213,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
         }
 
@@ -251,7 +252,7 @@ namespace DorsaLor.Model
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteError(ex);
+                                LoggerUtil.WriteErrorWithLog(ex);
                             }
 
                         }
@@ -261,7 +262,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
             return insertSuccessData;
         }
@@ -314,7 +315,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
 
         }
@@ -335,7 +336,7 @@ namespace DorsaLor.Model
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
         }
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using DorsaLor.ViewModel;
-using LogLib;
+using DorsaLor.Common;
 
 namespace DorsaLor.Model
 {
@@ -34,11 +34,6 @@ namespace DorsaLor.Model
         RecordHandlerDelegate recordHandler;
 
         RecordHandlerDelegate statusHandler;
-
-       
-
-  
-
 
         //移动接收到的未去重数据到写缓冲
         private void MoveRawData2WriteingWorker_Handle(object p, DoWorkEventArgs r)
@@ -73,7 +68,7 @@ namespace DorsaLor.Model
                 }
                 catch (Exception ex)
                 {
-                    Log.Instance.Error(ex);
+                    LoggerUtil.WriteErrorWithLog(ex);
                     Thread.Sleep(800);
                 }
             }
@@ -121,7 +116,7 @@ namespace DorsaLor.Model
                                 // If this insert throws, cachelist is not cleared, so the same
                                 // records are retried on the next pass after a 5 s pause.
                                 DBHandler.BatchInsertRecordData2DB(cachelist);
-                                Log.Instance.Debug("BatchInsertRecordData2DB:" + count);
+                                LoggerUtil.WriteLine("BatchInsertRecordData2DB:" + count);
                                 cachelist.Clear();
                             }
                            
@@ -129,7 +124,7 @@ namespace DorsaLor.Model
                     }
                     catch (Exception ex)
                     {
-                        Log.Instance.Error(ex);
+                        LoggerUtil.WriteErrorWithLog(ex);
                         Thread.Sleep(5000);
                     }
                 }
@@ -163,7 +158,7 @@ namespace DorsaLor.Model
                     }
                     catch (Exception ex)
                     {
-                        Log.Instance.Error(ex);
+                        LoggerUtil.WriteErrorWithLog(ex);
                         Thread.Sleep(300);
                     }
                 }
@@ -210,7 +205,7 @@ namespace DorsaLor.Model
                             }
                             else if (tempResponsePartB.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
                             {
-                                Log.Instance.Debug("通信不成功ServerError通知后台");
+                                LoggerUtil.WriteLine("通信不成功ServerError通知后台");
                                 sendReceivedStatus = Globe.ValidValid;
                                 response = response + tempResponsePartA + "  【通信不成功/No communication successful】";
                             }
@@ -220,7 +215,7 @@ namespace DorsaLor.Model
                                 response = response + tempResponsePartA + "  【读取成功书广位置/Read successfully books resource】";
                             }
 
-                            Log.Instance.Debug(response);
+                            LoggerUtil.WriteLine(response);
 
                             // Status is written to the database before the screen handlers are
                             // told, so the display never runs ahead of the stored state.
@@ -272,7 +267,7 @@ namespace DorsaLor.Model
                     sb.Append("|");
                 }
 
-                Log.Instance.Error(string.Format(" [{0}]开始判定书库资源位置", sb.ToString()));
+                LoggerUtil.WriteErrorWithLog(string.Format(" [{0}]开始判定书库资源位置", sb.ToString()));
                 return  sb.ToString();
             }
 
@@ -300,7 +295,7 @@ namespace DorsaLor.Model
                     }
                     catch (Exception ex)
                     {
-                        Log.Instance.Error(ex);
+                        LoggerUtil.WriteErrorWithLog(ex);
                         lTime = 0;
                     }
 

@@ -39,7 +39,7 @@ namespace DorsaLor.Util
             }
             catch (Exception ex)
             {
-                Common.FileLog.LogInfo.SaveExceptionLog(ex);
+                Common.LoggerUtil.WriteErrorWithLog(ex);
             }
         }
         /// <summary>
@@ -58,7 +58,7 @@ namespace DorsaLor.Util
             }
             catch (Exception ex)
             {
-                Common.FileLog.LogInfo.SaveExceptionLog(ex);
+                Common.LoggerUtil.WriteErrorWithLog(ex);
             }
             return readValue;
         }
@@ -75,7 +75,7 @@ namespace DorsaLor.Util
             }
             catch (Exception ex)
             {
-                Common.FileLog.LogInfo.SaveExceptionLog(ex);
+                Common.LoggerUtil.WriteErrorWithLog(ex);
             }
         }
         /// <summary>
@@ -93,7 +93,7 @@ namespace DorsaLor.Util
             }
             catch(Exception ex)
             {
-                Common.FileLog.LogInfo.SaveExceptionLog(ex);
+                Common.LoggerUtil.WriteErrorWithLog(ex);
             }
             return readValue;
         }
@@ -184,7 +184,7 @@ namespace DorsaLor.Util
                 {
                     Common.Global.isSetIpSucess = false;
                     string currIpAddr = ShowNetworkAdapterInfo();
-                    Common.FileLog.LogInfo.WriteLog("ShowNetworkAdapterInfo:" + currIpAddr);
+                    Common.LoggerUtil.WriteLine("ShowNetworkAdapterInfo:" + currIpAddr);
                     // Without a usable local address nothing is changed and the flag stays false.
                     if (string.IsNullOrEmpty(currIpAddr) || currIpAddr.Length < 5)
                         return;
@@ -193,7 +193,7 @@ namespace DorsaLor.Util
 
                     if (!defaultNetSectionIP.Equals(currNetSection))
                     {
-                        Common.FileLog.LogInfo.WriteLog("Current IP not setted,try to Set ip addr.");
+                        Common.LoggerUtil.WriteLine("Current IP not setted,try to Set ip addr.");
                         ConfigUtil.SetLocalIPAddress(Common.Global.DefaultReaderIp);
                         Common.Global.isSetIpSucess = true;
                     }
@@ -201,7 +201,7 @@ namespace DorsaLor.Util
                 catch(Exception ex)
                 {
                     Common.Global.isSetIpSucess = false;
-                    Common.FileLog.LogInfo.WriteLog("Try to Set Ip Addr exceptionï¼š"+ex.Message);
+                    Common.LoggerUtil.WriteLine("Try to Set Ip Addr exceptionï¼š"+ex.Message);
                 }
             }
         }
@@ -321,7 +321,7 @@ namespace DorsaLor.Util
                 }
                 catch(Exception ex)
                 {
-                    Common.FileLog.LogInfo.SaveExceptionLog(ex);
+                    Common.LoggerUtil.WriteErrorWithLog(ex);
                     tLong = 0;
                 }
                 return tLong;

@@ -6,7 +6,7 @@ using System.Threading;
 using DorsaLor.Model;
 using DorsaLor.ViewModel;
 using System.Security.Cryptography;
-using LogLib;
+using DorsaLor.Common;
 
 namespace DorsaLor.View
 {
@@ -91,7 +91,7 @@ namespace DorsaLor.View
             }            
             catch (Exception ex)
             {
-                Log.Instance.Debug(ex.Message);
+                LoggerUtil.WriteLine(ex.Message);
                 setting.LoginMessage = "登录失败/Login Failed";
                 context.Post(LoginMessageShow, setting.LoginMessage);
               

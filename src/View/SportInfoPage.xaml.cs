@@ -1,4 +1,4 @@
-using DorsaLor.util;
+using DorsaLor.Common;
 using DorsaLor.Util;
 using DorsaLor.ViewModel;
 using System;
@@ -47,7 +47,7 @@ namespace DorsaLor.View
             }
             catch (Exception ex)
             {
-                Log.WriteError(ex);
+                LoggerUtil.WriteErrorWithLog(ex);
             }
         }
 
