@@ -35,6 +35,31 @@ namespace DorsaLor.Model
 
         RecordHandlerDelegate statusHandler;
 
+        public ValidScaningDataHandler()
+        {
+            _movingdata = new ConcurrentQueue<Record>();
+            _writingdata = new ConcurrentQueue<Record>();
+            _storedb = new ConcurrentQueue<Record>();
+            personScanDic = new Dictionary<string, DateTime>();
+            timeTemp = DateTime.Now;
+
+            MoveRawData2WriteingWorker = StartWorker(MoveRawData2WriteingWorker_Handle);
+            ReadDataFromRawIDMachWorker = StartWorker(StageDataWorker_Handle);
+            WriteingData2StorageDBWorker = StartWorker(WriteingData2StorageDBWorker_Handle);
+            UpLoadDataWhiteWorker = StartWorker(GetNewVersionInfoWorker_Handle);
+        }
+
+        private BackgroundWorker StartWorker(DoWorkEventHandler handle)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerSupportsCancellation = true;
+            worker.DoWork += handle;
+            worker.RunWorkerAsync();
+            return worker;
+        }
+
+
+
         //移动接收到的未去重数据到写缓冲
         private void MoveRawData2WriteingWorker_Handle(object p, DoWorkEventArgs r)
         {

@@ -1,0 +1,63 @@
+using DorsaLor.Model;
+using DorsaLor.ViewModel;
+using System;
+using System.Collections.Concurrent;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace DorsaLor.Tests
+{
+    public class ScanPipelineTests
+    {
+        [Fact]
+        public void Scanned_records_are_stored_then_uploaded_after_sign_in()
+        {
+            TestServer.Start();
+            Globe.ValidIsLoginSuccess = false;
+            GlobalParam.MasterTableName = "Pipeline" + Guid.NewGuid().ToString("N");
+            DBHandler.PrepareDB();
+            VM_Setting setting = VM_Setting.GetInstance();
+            setting.CmptListSearchMethod();
+            setting.SelectedCMPT = setting.CmptList[0];
+
+            // xunit waits for every operation started under its context, and the workers run
+            // for the program's life: start them under none, as a plain program does.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            ValidScaningDataHandler handler = new ValidScaningDataHandler();
+            SynchronizationContext.SetSynchronizationContext(context);
+            ConcurrentQueue<string> shown = new ConcurrentQueue<string>();
+            ConcurrentDictionary<string, string> status = new ConcurrentDictionary<string, string>();
+            handler.ShowReceivedRecord += r => shown.Enqueue(r.CardID);
+            handler.UpdateRecordStatus += r => status[r.CardID] = r.Status;
+
+            handler.ReceviedRecordhandle(new Record { CardID = "A1", ScaningDateTime = DateTime.Now });
+            handler.ReceviedRecordhandle(new Record { CardID = "A2", ScaningDateTime = DateTime.Now });
+            TestServer.WaitFor(() => DBHandler.get500Data().Rows.Count == 2);
+            Assert.Equal(new[] { "A1", "A2" }, shown);
+            Assert.All(DBHandler.get500Data().Rows.Cast<DataRow>(), r => Assert.Equal("M2026", r["ScanID"]));
+
+            try
+            {
+                Assert.Equal("", JsonToObject.ValidateUser("operator", "run2026"));
+                Globe.ValidIsLoginSuccess = true;
+                TestServer.WaitFor(() => status.Count == 2);
+                Assert.Equal(new[] { Globe.ValidValid, Globe.ValidValid }, status.Values);
+                Assert.Empty(DBHandler.get500Data().Rows);
+
+                // A package of a competition the server doesn't know is kept nowhere.
+                Globe.CompitionID = "X2026";
+                handler.ReceviedRecordhandle(new Record { CardID = "B1", ScaningDateTime = DateTime.Now });
+                TestServer.WaitFor(() => status.ContainsKey("B1"));
+                Assert.Equal(Globe.SaveBookResources, status["B1"]);
+                Assert.Equal(Globe.SaveBookResources, SqliteDBHelper.GetDataSet("SELECT UploadStatus FROM CheckPointRecord WHERE CardID = 'B1'").Rows[0][0]);
+            }
+            finally
+            {
+                Globe.ValidIsLoginSuccess = false;
+            }
+        }
+    }
+}
