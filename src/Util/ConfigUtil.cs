@@ -213,7 +213,7 @@ namespace DorsaLor.Util
         public static int SetLocalIPAddress(string ip)
         {
             string result = null;
-            if (!System.Environment.Is64BitOperatingSystem)
+            if (System.Environment.Is64BitOperatingSystem)
             {
                 if (!IsIPAddress(ip))
                 {

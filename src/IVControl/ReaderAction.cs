@@ -1,0 +1,8 @@
+namespace DorsaLor.IVControl
+{
+    public enum ReaderAction
+    {
+        AddNew,
+        Edit
+    }
+}
