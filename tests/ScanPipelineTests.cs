@@ -3,6 +3,7 @@ using DorsaLor.ViewModel;
 using System;
 using System.Collections.Concurrent;
 using System.Data;
+using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -53,6 +54,18 @@ namespace DorsaLor.Tests
                 TestServer.WaitFor(() => status.ContainsKey("B1"));
                 Assert.Equal(Globe.SaveBookResources, status["B1"]);
                 Assert.Equal(Globe.SaveBookResources, SqliteDBHelper.GetDataSet("SELECT UploadStatus FROM CheckPointRecord WHERE CardID = 'B1'").Rows[0][0]);
+
+                // A stored scan time that doesn't parse fails one pass; the next scan is still uploaded.
+                using (SQLiteCommand insert = new SQLiteCommand("INSERT INTO CheckPointRecord (CardID, UploadStatus, ScaningDateTime) VALUES (@cardId, @upload, @scanTime)", SqliteDBHelper.Connection))
+                {
+                    insert.Parameters.AddWithValue("@cardId", "C1");
+                    insert.Parameters.AddWithValue("@upload", GlobalParam.UploadStatusPending);
+                    insert.Parameters.AddWithValue("@scanTime", "unknown");
+                    insert.ExecuteNonQuery();
+                }
+                TestServer.WaitFor(() => DBHandler.get500Data().Rows.Count == 0);
+                handler.ReceviedRecordhandle(new Record { CardID = "C2", ScaningDateTime = DateTime.Now });
+                TestServer.WaitFor(() => status.ContainsKey("C2"));
             }
             finally
             {

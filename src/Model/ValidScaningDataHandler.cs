@@ -197,74 +197,82 @@ namespace DorsaLor.Model
                 int mIndex = 0;
                 while (true)
                 {
-                    if (mIndex == 0)
+                    try
                     {
-                         JsonToObject.getNewVersionUrl();                        
-                    }
-                    mIndex += 8000;
-
-                    if (mIndex == 8000*3)
-                    {
-                        mIndex=0;
-                    }
-
-                        // Uploading starts only after sign-in. Each pass sends at most the rows
-                        // returned by get500Data.
-                        if (Globe.AfterLogin)
-                    {
-                        DataTable dt = DBHandler.get500Data();
-                        if (dt != null && dt.Rows.Count>0)
+                        if (mIndex == 0)
                         {
-                            string response="";
-                            string tempResponse = Globe.SetURL() + SqlDtToUploadJson(dt);                        
-                            // Only the part of the URL from the upload path onward is kept, for
-                            // the log line. If the path is missing, the whole URL is kept.
-                            string tempResponsePartA = tempResponse.Substring(tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") >= 0 ? tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") : 0);
-                            string tempResponsePartB = Globe.GetHttpResponse(tempResponse, Encoding.GetEncoding("gb2312"));
-                            string sendReceivedStatus = string.Empty;
+                             JsonToObject.getNewVersionUrl();                        
+                        }
+                        mIndex += 8000;
 
-                            if (tempResponsePartB.Contains(Globe.NoValidRecord)) //没有可用数据
-                            {
-                                sendReceivedStatus = Globe.SaveBookResources;
-                                response = response + tempResponsePartA + "  【没有可用数据Nonce valid data】";
-                            }
-                            else if (tempResponsePartB.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
-                            {
-                                LoggerUtil.WriteLine("通信不成功ServerError通知后台");
-                                sendReceivedStatus = Globe.ValidValid;
-                                response = response + tempResponsePartA + "  【通信不成功/No communication successful】";
-                            }
-                            else
-                            {
-                                sendReceivedStatus = Globe.ValidValid;
-                                response = response + tempResponsePartA + "  【读取成功书广位置/Read successfully books resource】";
-                            }
+                        if (mIndex == 8000*3)
+                        {
+                            mIndex=0;
+                        }
 
-                            LoggerUtil.WriteLine(response);
-
-                            // Status is written to the database before the screen handlers are
-                            // told, so the display never runs ahead of the stored state.
-                            DBHandler.UpdateRecordUploadStatus(dt, sendReceivedStatus);
-                       
-                            foreach (DataRow dr in dt.Rows)
+                            // Uploading starts only after sign-in. Each pass sends at most the rows
+                            // returned by get500Data.
+                            if (Globe.AfterLogin)
+                        {
+                            DataTable dt = DBHandler.get500Data();
+                            if (dt != null && dt.Rows.Count>0)
                             {
-                                if (statusHandler != null)
+                                string response="";
+                                string tempResponse = Globe.SetURL() + SqlDtToUploadJson(dt);                        
+                                // Only the part of the URL from the upload path onward is kept, for
+                                // the log line. If the path is missing, the whole URL is kept.
+                                string tempResponsePartA = tempResponse.Substring(tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") >= 0 ? tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") : 0);
+                                string tempResponsePartB = Globe.GetHttpResponse(tempResponse, Encoding.GetEncoding("gb2312"));
+                                string sendReceivedStatus = string.Empty;
+
+                                if (tempResponsePartB.Contains(Globe.NoValidRecord)) //没有可用数据
                                 {
-                                    Record dataTmp = new Record();
-                                    dataTmp.RecordType = RecordType.StatuData;
-                                    dataTmp.CardID = dr["CardID"].ToString();
-                                    // DateTime.Parse throws on a malformed value. The outer loop
-                                    // has no catch, so such an error ends this worker.
-                                    dataTmp.ScaningDateTime = DateTime.Parse(dr["ScaningDateTime"].ToString());
-                                    dataTmp.Status = sendReceivedStatus.ToString();
-                                    statusHandler(dataTmp);
+                                    sendReceivedStatus = Globe.SaveBookResources;
+                                    response = response + tempResponsePartA + "  【没有可用数据Nonce valid data】";
+                                }
+                                else if (tempResponsePartB.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
+                                {
+                                    LoggerUtil.WriteLine("通信不成功ServerError通知后台");
+                                    sendReceivedStatus = Globe.ValidValid;
+                                    response = response + tempResponsePartA + "  【通信不成功/No communication successful】";
+                                }
+                                else
+                                {
+                                    sendReceivedStatus = Globe.ValidValid;
+                                    response = response + tempResponsePartA + "  【读取成功书广位置/Read successfully books resource】";
+                                }
+
+                                LoggerUtil.WriteLine(response);
+
+                                // Status is written to the database before the screen handlers are
+                                // told, so the display never runs ahead of the stored state.
+                                DBHandler.UpdateRecordUploadStatus(dt, sendReceivedStatus);
+                       
+                                foreach (DataRow dr in dt.Rows)
+                                {
+                                    if (statusHandler != null)
+                                    {
+                                        Record dataTmp = new Record();
+                                        dataTmp.RecordType = RecordType.StatuData;
+                                        dataTmp.CardID = dr["CardID"].ToString();
+                                        // DateTime.Parse throws on a malformed value; the pass ends
+                                        // there and the next one starts after 8 s.
+                                        dataTmp.ScaningDateTime = DateTime.Parse(dr["ScaningDateTime"].ToString());
+                                        dataTmp.Status = sendReceivedStatus.ToString();
+                                        statusHandler(dataTmp);
+                                    }
                                 }
                             }
+                            Thread.Sleep(8000);
                         }
-                        Thread.Sleep(8000);
+                        else
+                        {
+                            Thread.Sleep(8000);
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
+                        LoggerUtil.WriteErrorWithLog(ex);
                         Thread.Sleep(8000);
                     }
                 }
