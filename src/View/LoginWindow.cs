@@ -37,7 +37,8 @@ namespace DorsaLor.View
             lbl_Tips.Content = message.ToString();
             // Closing depends on an exact match with the success text set in RealLogin; changing
             // either string stops the dialog from closing.
-            if ("验证成功/Login Sussess".Equals(message.ToString()))
+            // A dialog closed while the check ran is left closed.
+            if (IsVisible && "验证成功/Login Sussess".Equals(message.ToString()))
             {
              
                 // This sleep runs on the UI thread, so the window freezes for one second while the
