@@ -24,8 +24,7 @@ namespace DorsaLor.Common
                 }
                 try
                 {
-                    // The lock covers the exception log only; WriteLine and WriteRecord open their
-                    // files without it.
+                    // One lock serves all the logs, so two threads never open a log file at once.
                     lock (_lock)
                     {
                         StreamWriter streamWriter = null;
@@ -51,7 +50,7 @@ namespace DorsaLor.Common
                         string msg = error.Message;
                         streamWriter.WriteLine(msg);
                         streamWriter.WriteLine("at stackTrace:" + error.ToString());
-                        streamWriter.WriteLine("at stackTrace:" + error.StackTrace.ToString());
+                        streamWriter.WriteLine("at stackTrace:" + error.StackTrace);
                         streamWriter.WriteLine();
                         streamWriter.Flush();
                         streamWriter.Dispose();
@@ -125,29 +124,31 @@ namespace DorsaLor.Common
             {
                 try
                 {
-                    StreamWriter streamWriter = null;
-                    DateTime dtNow = DateTime.Now;
-                    string dtDateNow = dtNow.ToString("yyyy-MM-dd HH:mm:ss");
-                    string filename = AppBaseData.logFilePrefix + "-info.log";
-                    string folderPath = System.Environment.CurrentDirectory + @"\Logs";
-                    string filePath = folderPath + @"\" + filename;
-
-                    if (!File.Exists(filePath))
+                    lock (_lock)
                     {
-                        Directory.CreateDirectory(folderPath);
-                        streamWriter = File.CreateText(filePath);
-                    }
-                    else
-                    {
-                        streamWriter = File.AppendText(filePath);
-                    }
+                        StreamWriter streamWriter = null;
+                        DateTime dtNow = DateTime.Now;
+                        string dtDateNow = dtNow.ToString("yyyy-MM-dd HH:mm:ss");
+                        string filename = AppBaseData.logFilePrefix + "-info.log";
+                        string folderPath = System.Environment.CurrentDirectory + @"\Logs";
+                        string filePath = folderPath + @"\" + filename;
 
-                    msg = dtDateNow + "  " + msg;
-                    streamWriter.WriteLine(msg);
-                    streamWriter.Flush();
-                    streamWriter.Dispose();
-                    refreshLog(filePath);
+                        if (!File.Exists(filePath))
+                        {
+                            Directory.CreateDirectory(folderPath);
+                            streamWriter = File.CreateText(filePath);
+                        }
+                        else
+                        {
+                            streamWriter = File.AppendText(filePath);
+                        }
 
+                        msg = dtDateNow + "  " + msg;
+                        streamWriter.WriteLine(msg);
+                        streamWriter.Flush();
+                        streamWriter.Dispose();
+                        refreshLog(filePath);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -184,52 +185,55 @@ namespace DorsaLor.Common
                 StringBuilder sb = new StringBuilder();
                 try
                 {
-                    StreamWriter streamWriter = null;
-                    string filename = AppBaseData.logFilePrefix + "-Record.log";
-                    string folderPath = System.Environment.CurrentDirectory + @"\Logs";
-                    string filePath = folderPath + @"\" + filename;
+                    lock (_lock)
+                    {
+                        StreamWriter streamWriter = null;
+                        string filename = AppBaseData.logFilePrefix + "-Record.log";
+                        string folderPath = System.Environment.CurrentDirectory + @"\Logs";
+                        string filePath = folderPath + @"\" + filename;
 
-                    if (!File.Exists(filePath))
-                    {
-                        Directory.CreateDirectory(folderPath);
-                        streamWriter = File.CreateText(filePath);
-                    }
-                    else
-                    {
-                        streamWriter = File.AppendText(filePath);
-                    }
+                        if (!File.Exists(filePath))
+                        {
+                            Directory.CreateDirectory(folderPath);
+                            streamWriter = File.CreateText(filePath);
+                        }
+                        else
+                        {
+                            streamWriter = File.AppendText(filePath);
+                        }
 
-                    String memberID = record.MemberId;
-                    if (string.IsNullOrEmpty(memberID))
-                    {
-                        memberID = record.CardID;
+                        String memberID = record.MemberId;
+                        if (string.IsNullOrEmpty(memberID))
+                        {
+                            memberID = record.CardID;
+                        }
+                        String readerName = AppBaseData.logFilePrefix;
+                        // The scan time goes through its formatted text, so anything finer than a
+                        // second is dropped before conversion.
+                        Int64 dateTime = ConfigUtil.ConvertDateTimeInt(record.ScaningDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                        sb.Append(memberID);
+                        sb.Append("  ");
+                        sb.Append(dateTime);
+                        sb.Append("  ");
+                        // Fixed field written into every record line.
+                        sb.Append("5");
+                        sb.Append("  ");
+                        sb.Append(readerName);
+                        sb.Append("   ");
+                        sb.Append(record.MemberId);
+                        sb.Append("  ");
+                        sb.Append(record.CardID);
+                        sb.Append("  ");
+                        sb.Append(record.ScaningDateTime.ToString());
+                        sb.Append("  ");
+                        sb.Append(AppBaseData.ElapsedTime);
+                        sb.Append("MsgIp:");
+                        sb.Append(readerName);
+                        streamWriter.WriteLine(sb.ToString());
+                        streamWriter.Flush();
+                        streamWriter.Dispose();
+                        refreshLog(filePath);
                     }
-                    String readerName = AppBaseData.logFilePrefix;
-                    // The scan time goes through its formatted text, so anything finer than a
-                    // second is dropped before conversion.
-                    Int64 dateTime = ConfigUtil.ConvertDateTimeInt(record.ScaningDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
-                    sb.Append(memberID);
-                    sb.Append("  ");
-                    sb.Append(dateTime);
-                    sb.Append("  ");
-                    // Fixed field written into every record line.
-                    sb.Append("5");
-                    sb.Append("  ");
-                    sb.Append(readerName);
-                    sb.Append("   ");
-                    sb.Append(record.MemberId);
-                    sb.Append("  ");
-                    sb.Append(record.CardID);
-                    sb.Append("  ");
-                    sb.Append(record.ScaningDateTime.ToString());
-                    sb.Append("  ");
-                    sb.Append(AppBaseData.ElapsedTime);
-                    sb.Append("MsgIp:");
-                    sb.Append(readerName);
-                    streamWriter.WriteLine(sb.ToString());
-                    streamWriter.Flush();
-                    streamWriter.Dispose();
-                    refreshLog(filePath);
                 }
                 catch (Exception e)
                 {
