@@ -4,6 +4,7 @@ using DorsaLor.Util;
 using DorsaLor.ViewModel;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Windows;
@@ -54,9 +55,10 @@ namespace DorsaLor.View
                     reader2AddOrEdit.ReaderName = reader.ReaderName;
                     reader2AddOrEdit.ReaderIP = reader.ReaderIP;
                     reader2AddOrEdit.ReaderSelectedFREQ = reader.ReaderSelectedFREQ;
-                    // The frequency list is shared with the original reader, not copied, so ticks
-                    // made in the dialog reach it even on cancel.
-                    reader2AddOrEdit.ReaderFREQList = reader.ReaderFREQList;
+                    // The frequency list is copied too, and handed back only when the dialog is
+                    // accepted.
+                    reader2AddOrEdit.ReaderFREQList = reader.ReaderFREQList == null ? null : new ObservableCollection<VM_Reader_FREQ>(
+                        reader.ReaderFREQList.Select(f => new VM_Reader_FREQ { FreqValue = f.FreqValue, IsSelected = f.IsSelected }));
                 }
 
                 AddReaderWindows readerWindows = new AddReaderWindows();
@@ -96,6 +98,7 @@ namespace DorsaLor.View
                         }
                         reader.ReaderName = reader2AddOrEdit.ReaderName;
                         reader.ReaderIP = reader2AddOrEdit.ReaderIP;
+                        reader.ReaderFREQList = reader2AddOrEdit.ReaderFREQList;
                         // Marks the edited reader for reconnection, since its address or frequency
                         // may have changed.
                         reader.Reconnecting = true;
