@@ -53,7 +53,11 @@ namespace DorsaLor.Tests
                 handler.ReceviedRecordhandle(new Record { CardID = "B1", ScaningDateTime = DateTime.Now });
                 TestServer.WaitFor(() => status.ContainsKey("B1"));
                 Assert.Equal(Globe.SaveBookResources, status["B1"]);
-                Assert.Equal(Globe.SaveBookResources, SqliteDBHelper.GetDataSet("SELECT UploadStatus FROM CheckPointRecord WHERE CardID = 'B1'").Rows[0][0]);
+                using (SQLiteCommand select = new SQLiteCommand("SELECT UploadStatus FROM CheckPointRecord WHERE CardID = @cardId", SqliteDBHelper.Connection))
+                {
+                    select.Parameters.AddWithValue("@cardId", "B1");
+                    Assert.Equal(Globe.SaveBookResources, select.ExecuteScalar());
+                }
 
                 // A stored scan time that doesn't parse fails one pass; the next scan is still uploaded.
                 using (SQLiteCommand insert = new SQLiteCommand("INSERT INTO CheckPointRecord (CardID, UploadStatus, ScaningDateTime) VALUES (@cardId, @upload, @scanTime)", SqliteDBHelper.Connection))
