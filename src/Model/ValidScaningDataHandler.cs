@@ -24,12 +24,12 @@ namespace DorsaLor.Model
 
         private Dictionary<string, DateTime> personScanDic;
 
-        BackgroundWorker ReadDataFromRawIDMachWorker;
+        BackgroundWorker StageDataWorker;
         BackgroundWorker MoveRawData2WriteingWorker;
         BackgroundWorker WriteingData2StorageDBWorker;
         private DateTime timeTemp;
 
-        BackgroundWorker UpLoadDataWhiteWorker;
+        BackgroundWorker UploadDataWorker;
 
         RecordHandlerDelegate recordHandler;
 
@@ -44,9 +44,9 @@ namespace DorsaLor.Model
             timeTemp = DateTime.Now;
 
             MoveRawData2WriteingWorker = StartWorker(MoveRawData2WriteingWorker_Handle);
-            ReadDataFromRawIDMachWorker = StartWorker(StageDataWorker_Handle);
+            StageDataWorker = StartWorker(StageDataWorker_Handle);
             WriteingData2StorageDBWorker = StartWorker(WriteingData2StorageDBWorker_Handle);
-            UpLoadDataWhiteWorker = StartWorker(GetNewVersionInfoWorker_Handle);
+            UploadDataWorker = StartWorker(UploadDataWorker_Handle);
         }
 
         private BackgroundWorker StartWorker(DoWorkEventHandler handle)
@@ -189,7 +189,7 @@ namespace DorsaLor.Model
                 }
             }
 
-            private void GetNewVersionInfoWorker_Handle(object p, DoWorkEventArgs r)
+            private void UploadDataWorker_Handle(object p, DoWorkEventArgs r)
             { 
                 BackgroundWorker  work=(BackgroundWorker)p;
                 // mIndex advances by 8000 each 8 s pass and wraps at 24000, so the version check
@@ -217,32 +217,32 @@ namespace DorsaLor.Model
                             DataTable dt = DBHandler.get500Data();
                             if (dt != null && dt.Rows.Count>0)
                             {
-                                string response="";
-                                string tempResponse = Globe.SetURL() + SqlDtToUploadJson(dt);                        
+                                string logLine="";
+                                string uploadUrl = Globe.SetURL() + SqlDtToUploadJson(dt);                        
                                 // Only the part of the URL from the upload path onward is kept, for
                                 // the log line. If the path is missing, the whole URL is kept.
-                                string tempResponsePartA = tempResponse.Substring(tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") >= 0 ? tempResponse.IndexOf("/api/cardwritelog/uploaddatapackages") : 0);
-                                string tempResponsePartB = Globe.GetHttpResponse(tempResponse, Encoding.GetEncoding("gb2312"));
+                                string urlForLog = uploadUrl.Substring(uploadUrl.IndexOf("/api/cardwritelog/uploaddatapackages") >= 0 ? uploadUrl.IndexOf("/api/cardwritelog/uploaddatapackages") : 0);
+                                string serverResponse = Globe.GetHttpResponse(uploadUrl, Encoding.GetEncoding("gb2312"));
                                 string sendReceivedStatus = string.Empty;
 
-                                if (tempResponsePartB.Contains(Globe.NoValidRecord)) //没有可用数据
+                                if (serverResponse.Contains(Globe.NoValidRecord)) //没有可用数据
                                 {
                                     sendReceivedStatus = Globe.SaveBookResources;
-                                    response = response + tempResponsePartA + "  【没有可用数据Nonce valid data】";
+                                    logLine = logLine + urlForLog + "  【没有可用数据Nonce valid data】";
                                 }
-                                else if (tempResponsePartB.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
+                                else if (serverResponse.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
                                 {
                                     LoggerUtil.WriteLine("通信不成功ServerError通知后台");
                                     sendReceivedStatus = Globe.ValidValid;
-                                    response = response + tempResponsePartA + "  【通信不成功/No communication successful】";
+                                    logLine = logLine + urlForLog + "  【通信不成功/No communication successful】";
                                 }
                                 else
                                 {
                                     sendReceivedStatus = Globe.ValidValid;
-                                    response = response + tempResponsePartA + "  【读取成功书广位置/Read successfully books resource】";
+                                    logLine = logLine + urlForLog + "  【读取成功书广位置/Read successfully books resource】";
                                 }
 
-                                LoggerUtil.WriteLine(response);
+                                LoggerUtil.WriteLine(logLine);
 
                                 // Status is written to the database before the screen handlers are
                                 // told, so the display never runs ahead of the stored state.
@@ -258,7 +258,7 @@ namespace DorsaLor.Model
                                         // DateTime.Parse throws on a malformed value; the pass ends
                                         // there and the next one starts after 8 s.
                                         dataTmp.ScaningDateTime = DateTime.Parse(dr["ScaningDateTime"].ToString());
-                                        dataTmp.Status = sendReceivedStatus.ToString();
+                                        dataTmp.Status = sendReceivedStatus;
                                         statusHandler(dataTmp);
                                     }
                                 }
@@ -289,10 +289,10 @@ namespace DorsaLor.Model
                 {
                     string CardID = row["CardID"].ToString();
                     string ScanID=row["ScanID"].ToString();
-                    long NAAccuDateTime = ConvertDateTimeInt(row["ScaningDateTime"].ToString());
+                    long scanStamp = ConvertDateTimeInt(row["ScaningDateTime"].ToString());
                     sb.Append(CardID);
                     sb.Append("@");
-                    sb.Append(NAAccuDateTime);
+                    sb.Append(scanStamp);
                     sb.Append("@");
                     sb.Append("99999");
                     sb.Append("@");
