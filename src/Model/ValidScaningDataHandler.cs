@@ -254,10 +254,10 @@ namespace DorsaLor.Model
                                     {
                                         Record dataTmp = new Record();
                                         dataTmp.RecordType = RecordType.StatuData;
-                                        dataTmp.CardID = dr["CardID"].ToString();
+                                        dataTmp.CardID = dr[GlobalParam.KeyCardIDCol].ToString();
                                         // DateTime.Parse throws on a malformed value; the pass ends
                                         // there and the next one starts after 8 s.
-                                        dataTmp.ScaningDateTime = DateTime.Parse(dr["ScaningDateTime"].ToString());
+                                        dataTmp.ScaningDateTime = DateTime.Parse(dr[GlobalParam.KeyScaningDateTimeCol].ToString());
                                         dataTmp.Status = sendReceivedStatus;
                                         statusHandler(dataTmp);
                                     }
@@ -287,9 +287,9 @@ namespace DorsaLor.Model
                 StringBuilder sb=new StringBuilder();
                 foreach (DataRow row in dt.Rows)
                 {
-                    string CardID = row["CardID"].ToString();
-                    string ScanID=row["ScanID"].ToString();
-                    long scanStamp = ConvertDateTimeInt(row["ScaningDateTime"].ToString());
+                    string CardID = row[GlobalParam.KeyCardIDCol].ToString();
+                    string ScanID=row[GlobalParam.KeyCpIDCol].ToString();
+                    long scanStamp = ConvertDateTimeInt(row[GlobalParam.KeyScaningDateTimeCol].ToString());
                     sb.Append(CardID);
                     sb.Append("@");
                     sb.Append(scanStamp);
