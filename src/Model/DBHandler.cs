@@ -21,36 +21,33 @@ namespace DorsaLor.Model
         /// </summary>
         public static void PrepareDB()
         {
-            if (true)
+            GlobalParam.DBFile = string.Format(@"{0}\{1}\{2}.db3", AppDomain.CurrentDomain.BaseDirectory, GlobalParam.TableFileName, GlobalParam.MasterTableName);           
+            GlobalParam.ConnectionString = string.Format(@"Data Source={0};Version=3;", GlobalParam.DBFile);
+            // Runs after the new connection string is set so the helper's commands target this
+            // file, including the CREATE TABLE statements below.
+            SqliteDBHelper.resetConnect();
+            if (File.Exists(GlobalParam.DBFile) == false)
             {
-                GlobalParam.DBFile = string.Format(@"{0}\{1}\{2}.db3", AppDomain.CurrentDomain.BaseDirectory, GlobalParam.TableFileName, GlobalParam.MasterTableName);           
-                GlobalParam.ConnectionString = string.Format(@"Data Source={0};Version=3;", GlobalParam.DBFile);
-                // Runs after the new connection string is set so the helper's commands target this
-                // file, including the CREATE TABLE statements below.
-                SqliteDBHelper.resetConnect();
-                if (File.Exists(GlobalParam.DBFile) == false)
-                {
-                    SQLiteConnection.CreateFile(GlobalParam.DBFile);
+                SQLiteConnection.CreateFile(GlobalParam.DBFile);
 
-                    #region 创建相关的表
-                    string createMemberTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.DataMemberTable + " ({0} VARCHAR(32), {1} VARCHAR(50), {2} VARCHAR(32), {3} VARCHAR(32));",
-                        GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyMemberCD, GlobalParam.KeyMemberChipId);
-                    SqliteDBHelper.ExecuteCommand(createMemberTableSQLStr);
+                #region 创建相关的表
+                string createMemberTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.DataMemberTable + " ({0} VARCHAR(32), {1} VARCHAR(50), {2} VARCHAR(32), {3} VARCHAR(32));",
+                    GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyMemberCD, GlobalParam.KeyMemberChipId);
+                SqliteDBHelper.ExecuteCommand(createMemberTableSQLStr);
 
-                    string createRecordTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.Table500Name + " ({0} VARCHAR(32), {1} CHAR(1), {2} VARCHAR(30), {3} VARCHAR(32));",
-                        GlobalParam.KeyCardIDCol, GlobalParam.KeyUpLoadCol, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyCpIDCol);
-                    SqliteDBHelper.ExecuteCommand(createRecordTableSQLStr);
+                string createRecordTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.Table500Name + " ({0} VARCHAR(32), {1} CHAR(1), {2} VARCHAR(30), {3} VARCHAR(32));",
+                    GlobalParam.KeyCardIDCol, GlobalParam.KeyUpLoadCol, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyCpIDCol);
+                SqliteDBHelper.ExecuteCommand(createRecordTableSQLStr);
 
-                    // Raw reads get an auto-increment id, so the same card read twice at the same
-                    // time still gives two distinct rows.
-                    string createOriganalTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.TableData2Name + " ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {0} VARCHAR(32), {2} VARCHAR(10), {3} VARCHAR(30));",
-                        GlobalParam.KeyCardIDCol, GlobalParam.KeyIDCol, GlobalParam.KeyANTNumberCol, GlobalParam.KeyScaningDateTimeCol);
-                    SqliteDBHelper.ExecuteCommand(createOriganalTableSQLStr);
+                // Raw reads get an auto-increment id, so the same card read twice at the same
+                // time still gives two distinct rows.
+                string createOriganalTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.TableData2Name + " ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {0} VARCHAR(32), {2} VARCHAR(10), {3} VARCHAR(30));",
+                    GlobalParam.KeyCardIDCol, GlobalParam.KeyIDCol, GlobalParam.KeyANTNumberCol, GlobalParam.KeyScaningDateTimeCol);
+                SqliteDBHelper.ExecuteCommand(createOriganalTableSQLStr);
 
-                    string createMasterTableCmptInfo = string.Format(@"CREATE TABLE " + GlobalParam.MasterTableCMPT + " ({0} TEXT);", GlobalParam.KeyCMPTCol);
-                    SqliteDBHelper.ExecuteCommand(createMasterTableCmptInfo);
-                    #endregion
-                }
+                string createMasterTableCmptInfo = string.Format(@"CREATE TABLE " + GlobalParam.MasterTableCMPT + " ({0} TEXT);", GlobalParam.KeyCMPTCol);
+                SqliteDBHelper.ExecuteCommand(createMasterTableCmptInfo);
+                #endregion
             }
         }
 
@@ -63,7 +60,7 @@ namespace DorsaLor.Model
             // Scan times are written as "yyyy-MM-dd HH:mm:ss", a fixed-width form, so ordering the
             // text gives time order.
             var selectSql = string.Format(@"SELECT r.{0}, m.{1}, r.{2}, r.{5} FROM "
-                          + "" + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
+                          + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
                           + " WHERE r.{3} = '{4}' ORDER BY r.{2} ASC",
                           GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyUpLoadCol, GlobalParam.UploadStatusPending, GlobalParam.KeyCpIDCol);
             DataTable dt = SqliteDBHelper.GetDataSet(selectSql);
@@ -76,7 +73,7 @@ namespace DorsaLor.Model
         public static DataTable getStartPointData()
         {
             var selectSql = string.Format(@"SELECT r.{0}, m.{1}, MIN(r.{2}) AS {2} FROM "
-                          + "" + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
+                          + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
                           + " WHERE r.{3} = '{4}' GROUP BY r.{0}",
                           GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyUpLoadCol, GlobalParam.UploadStatusPending);
             DataTable dt = SqliteDBHelper.GetDataSet(selectSql);
@@ -303,13 +300,13 @@ namespace DorsaLor.Model
                 DataTable dt = GlobalParam.DataMember;
                 foreach (DataRow dr in dt.Rows)
                 {
-                    if (GlobalParam.MemberIDNameHashTable.ContainsKey(dr["" + GlobalParam.KeyCardIDCol + ""]) == false)
+                    if (GlobalParam.MemberIDNameHashTable.ContainsKey(dr[GlobalParam.KeyCardIDCol]) == false)
                     {
-                        GlobalParam.MemberIDNameHashTable.Add(dr["" + GlobalParam.KeyCardIDCol + ""], dr["" + GlobalParam.KeyMemberName + ""]);
+                        GlobalParam.MemberIDNameHashTable.Add(dr[GlobalParam.KeyCardIDCol], dr[GlobalParam.KeyMemberName]);
                     }
                     else
                     {
-                        GlobalParam.MemberIDNameHashTable[dr["" + GlobalParam.KeyCardIDCol + ""]] = dr["" + GlobalParam.KeyMemberName + ""];
+                        GlobalParam.MemberIDNameHashTable[dr[GlobalParam.KeyCardIDCol]] = dr[GlobalParam.KeyMemberName];
                     }
                 }
             }
