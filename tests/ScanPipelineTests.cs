@@ -17,7 +17,7 @@ namespace DorsaLor.Tests
         {
             TestServer.Start();
             Globe.ValidIsLoginSuccess = false;
-            GlobalParam.MasterTableName = "Pipeline" + Guid.NewGuid().ToString("N");
+            GlobalParam.DBFileName = "Pipeline" + Guid.NewGuid().ToString("N");
             DBHandler.PrepareDB();
             VM_Setting setting = VM_Setting.GetInstance();
             setting.CmptListSearchMethod();
@@ -36,9 +36,9 @@ namespace DorsaLor.Tests
 
             handler.ReceviedRecordhandle(new Record { CardID = "A1", ScaningDateTime = DateTime.Now });
             handler.ReceviedRecordhandle(new Record { CardID = "A2", ScaningDateTime = DateTime.Now });
-            TestServer.WaitFor(() => DBHandler.get500Data().Rows.Count == 2);
+            TestServer.WaitFor(() => DBHandler.getPendingUploadData().Rows.Count == 2);
             Assert.Equal(new[] { "A1", "A2" }, shown);
-            Assert.All(DBHandler.get500Data().Rows.Cast<DataRow>(), r => Assert.Equal("M2026", r["ScanID"]));
+            Assert.All(DBHandler.getPendingUploadData().Rows.Cast<DataRow>(), r => Assert.Equal("M2026", r["ScanID"]));
 
             try
             {
@@ -46,7 +46,7 @@ namespace DorsaLor.Tests
                 Globe.ValidIsLoginSuccess = true;
                 TestServer.WaitFor(() => status.Count == 2);
                 Assert.Equal(new[] { Globe.ValidValid, Globe.ValidValid }, status.Values);
-                Assert.Empty(DBHandler.get500Data().Rows);
+                Assert.Empty(DBHandler.getPendingUploadData().Rows);
 
                 // A package of a competition the server doesn't know is kept nowhere.
                 Globe.CompitionID = "X2026";
@@ -67,7 +67,7 @@ namespace DorsaLor.Tests
                     insert.Parameters.AddWithValue("@scanTime", "unknown");
                     insert.ExecuteNonQuery();
                 }
-                TestServer.WaitFor(() => DBHandler.get500Data().Rows.Count == 0);
+                TestServer.WaitFor(() => DBHandler.getPendingUploadData().Rows.Count == 0);
                 handler.ReceviedRecordhandle(new Record { CardID = "C2", ScaningDateTime = DateTime.Now });
                 TestServer.WaitFor(() => status.ContainsKey("C2"));
             }

@@ -12,7 +12,7 @@ namespace DorsaLor.Tests
     {
         public StoreTests()
         {
-            GlobalParam.MasterTableName = "Store" + Guid.NewGuid().ToString("N");
+            GlobalParam.DBFileName = "Store" + Guid.NewGuid().ToString("N");
             DBHandler.PrepareDB();
         }
 
@@ -20,7 +20,7 @@ namespace DorsaLor.Tests
         public void Records_stay_pending_until_their_upload_status_is_written()
         {
             Assert.True(File.Exists(GlobalParam.DBFile));
-            Assert.Empty(DBHandler.get500Data().Rows);
+            Assert.Empty(DBHandler.getPendingUploadData().Rows);
             DateTime scanned = new DateTime(2026, 5, 1, 8, 30, 15);
             DBHandler.BatchInsertRecordData2DB(new List<Record>
             {
@@ -30,13 +30,13 @@ namespace DorsaLor.Tests
             // An existing file is kept as it is.
             DBHandler.PrepareDB();
 
-            DataTable pending = DBHandler.get500Data();
+            DataTable pending = DBHandler.getPendingUploadData();
             Assert.Equal(new[] { "A1", "A2" }, pending.Rows.Cast<DataRow>().Select(r => r["CardID"]));
             Assert.Equal(new[] { "M2026", "M2026" }, pending.Rows.Cast<DataRow>().Select(r => r["ScanID"]));
             Assert.Equal("2026-05-01 08:30:15", pending.Rows[0]["ScaningDateTime"]);
 
             DBHandler.UpdateRecordUploadStatus(pending, Globe.ValidValid);
-            Assert.Empty(DBHandler.get500Data().Rows);
+            Assert.Empty(DBHandler.getPendingUploadData().Rows);
         }
 
         [Fact]

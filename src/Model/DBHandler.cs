@@ -21,7 +21,7 @@ namespace DorsaLor.Model
         /// </summary>
         public static void PrepareDB()
         {
-            GlobalParam.DBFile = string.Format(@"{0}\{1}\{2}.db3", AppDomain.CurrentDomain.BaseDirectory, GlobalParam.TableFileName, GlobalParam.MasterTableName);           
+            GlobalParam.DBFile = string.Format(@"{0}\{1}\{2}.db3", AppDomain.CurrentDomain.BaseDirectory, GlobalParam.DBFolderName, GlobalParam.DBFileName);           
             GlobalParam.ConnectionString = string.Format(@"Data Source={0};Version=3;", GlobalParam.DBFile);
             // Runs after the new connection string is set so the helper's commands target this
             // file, including the CREATE TABLE statements below.
@@ -35,13 +35,13 @@ namespace DorsaLor.Model
                     GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyMemberCD, GlobalParam.KeyMemberChipId);
                 SqliteDBHelper.ExecuteCommand(createMemberTableSQLStr);
 
-                string createRecordTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.Table500Name + " ({0} VARCHAR(32), {1} CHAR(1), {2} VARCHAR(30), {3} VARCHAR(32));",
+                string createRecordTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.CheckPointRecordTable + " ({0} VARCHAR(32), {1} CHAR(1), {2} VARCHAR(30), {3} VARCHAR(32));",
                     GlobalParam.KeyCardIDCol, GlobalParam.KeyUpLoadCol, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyCpIDCol);
                 SqliteDBHelper.ExecuteCommand(createRecordTableSQLStr);
 
                 // Raw reads get an auto-increment id, so the same card read twice at the same
                 // time still gives two distinct rows.
-                string createOriganalTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.TableData2Name + " ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {0} VARCHAR(32), {2} VARCHAR(10), {3} VARCHAR(30));",
+                string createOriganalTableSQLStr = string.Format(@"CREATE TABLE " + GlobalParam.OriginalRecordTable + " ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {0} VARCHAR(32), {2} VARCHAR(10), {3} VARCHAR(30));",
                     GlobalParam.KeyCardIDCol, GlobalParam.KeyIDCol, GlobalParam.KeyANTNumberCol, GlobalParam.KeyScaningDateTimeCol);
                 SqliteDBHelper.ExecuteCommand(createOriganalTableSQLStr);
 
@@ -55,12 +55,12 @@ namespace DorsaLor.Model
         /// Records still pending upload, with the member name joined in. The LEFT JOIN keeps reads
         /// whose card is not in the member table; their name comes back null.
         /// </summary>
-        public static DataTable get500Data()
+        public static DataTable getPendingUploadData()
         {
             // Scan times are written as "yyyy-MM-dd HH:mm:ss", a fixed-width form, so ordering the
             // text gives time order.
             var selectSql = string.Format(@"SELECT r.{0}, m.{1}, r.{2}, r.{5} FROM "
-                          + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
+                          + GlobalParam.CheckPointRecordTable + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
                           + " WHERE r.{3} = '{4}' ORDER BY r.{2} ASC",
                           GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyUpLoadCol, GlobalParam.UploadStatusPending, GlobalParam.KeyCpIDCol);
             DataTable dt = SqliteDBHelper.GetDataSet(selectSql);
@@ -73,7 +73,7 @@ namespace DorsaLor.Model
         public static DataTable getStartPointData()
         {
             var selectSql = string.Format(@"SELECT r.{0}, m.{1}, MIN(r.{2}) AS {2} FROM "
-                          + GlobalParam.Table500Name + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
+                          + GlobalParam.CheckPointRecordTable + " r LEFT JOIN " + GlobalParam.DataMemberTable + " m ON r.{0} = m.{0}"
                           + " WHERE r.{3} = '{4}' GROUP BY r.{0}",
                           GlobalParam.KeyCardIDCol, GlobalParam.KeyMemberName, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyUpLoadCol, GlobalParam.UploadStatusPending);
             DataTable dt = SqliteDBHelper.GetDataSet(selectSql);
@@ -98,7 +98,7 @@ namespace DorsaLor.Model
                             // committed.
                             try
                             {
-                                string strSql = string.Format(@"UPDATE " + GlobalParam.Table500Name + " SET {0} = @status WHERE {1} = @cardId"
+                                string strSql = string.Format(@"UPDATE " + GlobalParam.CheckPointRecordTable + " SET {0} = @status WHERE {1} = @cardId"
                                     + " AND {2} = @scanTime", GlobalParam.KeyUpLoadCol, GlobalParam.KeyCardIDCol, GlobalParam.KeyScaningDateTimeCol);
                                 SQLiteCommand cmd = new SQLiteCommand(strSql, SqliteDBHelper.Connection);
                                 cmd.Parameters.AddWithValue("@status", status ?? "");
@@ -142,7 +142,7 @@ namespace DorsaLor.Model
                         {
                             try
                             {
-                                SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.TableData2Name + " ({0}, {1}, {2}) " +
+                                SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.OriginalRecordTable + " ({0}, {1}, {2}) " +
                                   @"VALUES(@cardId, @antNumber, @scanTime) ", GlobalParam.KeyCardIDCol, GlobalParam.KeyANTNumberCol, GlobalParam.KeyScaningDateTimeCol)
                                      , SqliteDBHelper.Connection);
                                 cmd.Parameters.AddWithValue("@cardId", Convert.ToString(record.CardID));
@@ -189,11 +189,11 @@ namespace DorsaLor.Model
                             // commits.
                             try
                             {
-                                SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.Table500Name + " ({0}, {1}, {2}, {3}) " +
+                                SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.CheckPointRecordTable + " ({0}, {1}, {2}, {3}) " +
                                  "VALUES(@cardId, @upload, @scanTime, @cpId) ", GlobalParam.KeyCardIDCol, GlobalParam.KeyUpLoadCol, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyCpIDCol)
                                      , SqliteDBHelper.Connection);
                                 cmd.Parameters.AddWithValue("@cardId", Convert.ToString(record.CardID));
-                                cmd.Parameters.AddWithValue("@upload", Convert.ToString(GlobalParam.UploadStatusDefault));
+                                cmd.Parameters.AddWithValue("@upload", Convert.ToString(GlobalParam.UploadStatusPending));
                                 cmd.Parameters.AddWithValue("@scanTime", record.ScaningDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
                                 cmd.Parameters.AddWithValue("@cpId", Convert.ToString(record.CPID));
                                 cmd.ExecuteNonQuery();
@@ -278,7 +278,7 @@ namespace DorsaLor.Model
             // A one-cell table holding the latest stored scan time; the cell is null when there
             // are no records.
             GlobalParam.SyncDate = SqliteDBHelper.GetDataSet(@"SELECT MAX("
-             + GlobalParam.KeyScaningDateTimeCol + ") FROM " + GlobalParam.Table500Name + " ");
+             + GlobalParam.KeyScaningDateTimeCol + ") FROM " + GlobalParam.CheckPointRecordTable + " ");
 
         }
 

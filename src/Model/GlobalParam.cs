@@ -9,14 +9,14 @@ namespace DorsaLor.Model
     /// </summary>
     public class GlobalParam
     {
-        public static string TableFileName = "DB";
-        public static string MasterTableName = "ScanData";
+        public static string DBFolderName = "DB";
+        public static string DBFileName = "ScanData";
         public static string DBFile;
         public static string ConnectionString;
 
         public static string DataMemberTable = "Member";
-        public static string Table500Name = "CheckPointRecord";
-        public static string TableData2Name = "OriginalRecord";
+        public static string CheckPointRecordTable = "CheckPointRecord";
+        public static string OriginalRecordTable = "OriginalRecord";
         public static string MasterTableCMPT = "CmptInfo";
 
         public static string KeyCardIDCol = "CardID";
@@ -30,10 +30,8 @@ namespace DorsaLor.Model
         public static string KeyANTNumberCol = "ANTNumber";
         public static string KeyCMPTCol = "CmptInfo";
 
-        // New rows are written with the default status and the upload looks for the pending one:
-        // one value under two names.
-        public const string UploadStatusDefault = "0";
-        public const string UploadStatusPending = UploadStatusDefault;
+        // New rows are written with this status, and the upload looks for it.
+        public const string UploadStatusPending = "0";
 
         public static bool IsDebug = false;
 

@@ -211,10 +211,10 @@ namespace DorsaLor.Model
                         }
 
                             // Uploading starts only after sign-in. Each pass sends at most the rows
-                            // returned by get500Data.
+                            // returned by getPendingUploadData.
                             if (Globe.AfterLogin)
                         {
-                            DataTable dt = DBHandler.get500Data();
+                            DataTable dt = DBHandler.getPendingUploadData();
                             if (dt != null && dt.Rows.Count>0)
                             {
                                 string logLine="";
