@@ -145,7 +145,7 @@ namespace DorsaLor.Model
                                 SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.OriginalRecordTable + " ({0}, {1}, {2}) " +
                                   @"VALUES(@cardId, @antNumber, @scanTime) ", GlobalParam.KeyCardIDCol, GlobalParam.KeyANTNumberCol, GlobalParam.KeyScaningDateTimeCol)
                                      , SqliteDBHelper.Connection);
-                                cmd.Parameters.AddWithValue("@cardId", Convert.ToString(record.CardID));
+                                cmd.Parameters.AddWithValue("@cardId", record.CardID);
                                 cmd.Parameters.AddWithValue("@antNumber", Convert.ToString(record.ANTNumber));
                                 // Convert.ToString formats the time with the current culture,
                                 // unlike the fixed format used for checkpoint records.
@@ -192,10 +192,10 @@ namespace DorsaLor.Model
                                 SQLiteCommand cmd = new SQLiteCommand(string.Format(@"INSERT INTO " + GlobalParam.CheckPointRecordTable + " ({0}, {1}, {2}, {3}) " +
                                  "VALUES(@cardId, @upload, @scanTime, @cpId) ", GlobalParam.KeyCardIDCol, GlobalParam.KeyUpLoadCol, GlobalParam.KeyScaningDateTimeCol, GlobalParam.KeyCpIDCol)
                                      , SqliteDBHelper.Connection);
-                                cmd.Parameters.AddWithValue("@cardId", Convert.ToString(record.CardID));
-                                cmd.Parameters.AddWithValue("@upload", Convert.ToString(GlobalParam.UploadStatusPending));
+                                cmd.Parameters.AddWithValue("@cardId", record.CardID);
+                                cmd.Parameters.AddWithValue("@upload", GlobalParam.UploadStatusPending);
                                 cmd.Parameters.AddWithValue("@scanTime", record.ScaningDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
-                                cmd.Parameters.AddWithValue("@cpId", Convert.ToString(record.CPID));
+                                cmd.Parameters.AddWithValue("@cpId", record.CPID);
                                 cmd.ExecuteNonQuery();
                             }
                             catch (Exception ex)
