@@ -31,14 +31,14 @@ namespace DorsaLor.Tests
         {
             try
             {
-                Globe.ValidIsLoginSuccess = false;
+                Globe.IsLoginSuccess = false;
                 Assert.False(PermissionUtil.HasBaseActionPermission(PAction.ReaderConfig));
-                Globe.ValidIsLoginSuccess = true;
+                Globe.IsLoginSuccess = true;
                 Assert.True(PermissionUtil.HasBaseActionPermission(PAction.ReaderConfig));
             }
             finally
             {
-                Globe.ValidIsLoginSuccess = false;
+                Globe.IsLoginSuccess = false;
             }
         }
     }

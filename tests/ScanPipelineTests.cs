@@ -16,7 +16,7 @@ namespace DorsaLor.Tests
         public void Scanned_records_are_stored_then_uploaded_after_sign_in()
         {
             TestServer.Start();
-            Globe.ValidIsLoginSuccess = false;
+            Globe.IsLoginSuccess = false;
             GlobalParam.DBFileName = "Pipeline" + Guid.NewGuid().ToString("N");
             DBHandler.PrepareDB();
             VM_Setting setting = VM_Setting.GetInstance();
@@ -43,20 +43,20 @@ namespace DorsaLor.Tests
             try
             {
                 Assert.Equal("", JsonToObject.ValidateUser("operator", "run2026"));
-                Globe.ValidIsLoginSuccess = true;
+                Globe.IsLoginSuccess = true;
                 TestServer.WaitFor(() => status.Count == 2);
-                Assert.Equal(new[] { Globe.ValidValid, Globe.ValidValid }, status.Values);
+                Assert.Equal(new[] { Globe.UploadStatusSent, Globe.UploadStatusSent }, status.Values);
                 Assert.Empty(DBHandler.getPendingUploadData().Rows);
 
                 // A package of a competition the server doesn't know is kept nowhere.
                 Globe.CompitionID = "X2026";
                 handler.ReceviedRecordhandle(new Record { CardID = "B1", ScaningDateTime = DateTime.Now });
                 TestServer.WaitFor(() => status.ContainsKey("B1"));
-                Assert.Equal(Globe.SaveBookResources, status["B1"]);
+                Assert.Equal(Globe.UploadStatusNoValidRecord, status["B1"]);
                 using (SQLiteCommand select = new SQLiteCommand("SELECT UploadStatus FROM CheckPointRecord WHERE CardID = @cardId", SqliteDBHelper.Connection))
                 {
                     select.Parameters.AddWithValue("@cardId", "B1");
-                    Assert.Equal(Globe.SaveBookResources, select.ExecuteScalar());
+                    Assert.Equal(Globe.UploadStatusNoValidRecord, select.ExecuteScalar());
                 }
 
                 // A stored scan time that doesn't parse fails one pass; the next scan is still uploaded.
@@ -73,7 +73,7 @@ namespace DorsaLor.Tests
             }
             finally
             {
-                Globe.ValidIsLoginSuccess = false;
+                Globe.IsLoginSuccess = false;
             }
         }
     }

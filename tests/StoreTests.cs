@@ -35,7 +35,7 @@ namespace DorsaLor.Tests
             Assert.Equal(new[] { "M2026", "M2026" }, pending.Rows.Cast<DataRow>().Select(r => r["ScanID"]));
             Assert.Equal("2026-05-01 08:30:15", pending.Rows[0]["ScaningDateTime"]);
 
-            DBHandler.UpdateRecordUploadStatus(pending, Globe.ValidValid);
+            DBHandler.UpdateRecordUploadStatus(pending, Globe.UploadStatusSent);
             Assert.Empty(DBHandler.getPendingUploadData().Rows);
         }
 

@@ -12,15 +12,7 @@ namespace DorsaLor.Model
     /// </summary>
     public class Globe
     {
-        public static bool ValidIsLoginSuccess = false;
-
-        /// <summary>
-        /// The sign-in state under the name the upload worker reads.
-        /// </summary>
-        public static bool AfterLogin
-        {
-            get { return ValidIsLoginSuccess; }
-        }
+        public static bool IsLoginSuccess = false;
 
         public static string CompitionID;
 
@@ -29,8 +21,8 @@ namespace DorsaLor.Model
         // What GetHttpResponse answers when a request fails.
         public const string ServerResponseError = "ServerResponseError";
         // Upload status after the server has taken a package, and after it kept nothing of it.
-        public const string ValidValid = "1";
-        public const string SaveBookResources = "2";
+        public const string UploadStatusSent = "1";
+        public const string UploadStatusNoValidRecord = "2";
 
         public static string ServerUrl
         {
@@ -40,7 +32,7 @@ namespace DorsaLor.Model
         /// <summary>
         /// The upload address; the packages are appended to it.
         /// </summary>
-        public static string SetURL()
+        public static string GetUploadUrl()
         {
             return ServerUrl + "/api/cardwritelog/uploaddatapackages?data=";
         }

@@ -212,13 +212,13 @@ namespace DorsaLor.Model
 
                             // Uploading starts only after sign-in. Each pass sends at most the rows
                             // returned by getPendingUploadData.
-                            if (Globe.AfterLogin)
+                            if (Globe.IsLoginSuccess)
                         {
                             DataTable dt = DBHandler.getPendingUploadData();
                             if (dt != null && dt.Rows.Count>0)
                             {
                                 string logLine="";
-                                string uploadUrl = Globe.SetURL() + SqlDtToUploadJson(dt);                        
+                                string uploadUrl = Globe.GetUploadUrl() + SqlDtToUploadJson(dt);                        
                                 // Only the part of the URL from the upload path onward is kept, for
                                 // the log line. If the path is missing, the whole URL is kept.
                                 string urlForLog = uploadUrl.Substring(uploadUrl.IndexOf("/api/cardwritelog/uploaddatapackages") >= 0 ? uploadUrl.IndexOf("/api/cardwritelog/uploaddatapackages") : 0);
@@ -227,18 +227,18 @@ namespace DorsaLor.Model
 
                                 if (serverResponse.Contains(Globe.NoValidRecord)) //没有可用数据
                                 {
-                                    sendReceivedStatus = Globe.SaveBookResources;
+                                    sendReceivedStatus = Globe.UploadStatusNoValidRecord;
                                     logLine = logLine + urlForLog + "  【没有可用数据Nonce valid data】";
                                 }
                                 else if (serverResponse.Contains(Globe.ServerResponseError))  //通信不成功 将发送过的数据后台验证后更新状态
                                 {
                                     LoggerUtil.WriteLine("通信不成功ServerError通知后台");
-                                    sendReceivedStatus = Globe.ValidValid;
+                                    sendReceivedStatus = Globe.UploadStatusSent;
                                     logLine = logLine + urlForLog + "  【通信不成功/No communication successful】";
                                 }
                                 else
                                 {
-                                    sendReceivedStatus = Globe.ValidValid;
+                                    sendReceivedStatus = Globe.UploadStatusSent;
                                     logLine = logLine + urlForLog + "  【读取成功书广位置/Read successfully books resource】";
                                 }
 

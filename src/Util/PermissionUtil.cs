@@ -14,7 +14,7 @@ namespace DorsaLor.Util
     {
         public static bool HasBaseActionPermission(PAction action)
         {
-            return Globe.ValidIsLoginSuccess;
+            return Globe.IsLoginSuccess;
         }
     }
 }

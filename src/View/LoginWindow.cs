@@ -120,7 +120,7 @@ namespace DorsaLor.View
                 setting.CmptListSearchMethod();
 
                 setting.LoginMessage = "验证成功/Login Sussess";
-                Globe.ValidIsLoginSuccess = true;
+                Globe.IsLoginSuccess = true;
             }
             else
             {
