@@ -130,9 +130,9 @@ namespace DorsaLor.Util
 
 
             // Queries WMI for every adapter configuration and keeps only IP-enabled ones.
-            ManagementClass cimobject1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc1 = cimobject1.GetInstances();
-            foreach (ManagementObject mo in moc1)
+            ManagementClass adapterConfigClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            ManagementObjectCollection adapterConfigs = adapterConfigClass.GetInstances();
+            foreach (ManagementObject mo in adapterConfigs)
             {
                 if ((bool)mo["IPEnabled"])
                 {
