@@ -201,7 +201,7 @@ namespace DorsaLor.Util
                 catch(Exception ex)
                 {
                     Common.Global.isSetIpSucess = false;
-                    Common.LoggerUtil.WriteLine("Try to Set Ip Addr exceptionï¼š"+ex.Message);
+                    Common.LoggerUtil.WriteLine("Try to Set Ip Addr exception："+ex.Message);
                 }
             }
         }
