@@ -27,7 +27,7 @@ namespace DorsaLor.Model
         BackgroundWorker StageDataWorker;
         BackgroundWorker MoveRawData2WriteingWorker;
         BackgroundWorker WriteingData2StorageDBWorker;
-        private DateTime timeTemp;
+        private DateTime lastFlushTime;
 
         BackgroundWorker UploadDataWorker;
 
@@ -41,7 +41,7 @@ namespace DorsaLor.Model
             _writingdata = new ConcurrentQueue<Record>();
             _storedb = new ConcurrentQueue<Record>();
             personScanDic = new Dictionary<string, DateTime>();
-            timeTemp = DateTime.Now;
+            lastFlushTime = DateTime.Now;
 
             MoveRawData2WriteingWorker = StartWorker(MoveRawData2WriteingWorker_Handle);
             StageDataWorker = StartWorker(StageDataWorker_Handle);
@@ -130,14 +130,14 @@ namespace DorsaLor.Model
 
                         int count;
                         // Flush when more than 20 records are cached (21 or more) or when more
-                        // than 2 s have passed since the last flush. timeTemp is only reset when
+                        // than 2 s have passed since the last flush. lastFlushTime is only reset when
                         // something is actually written.
-                        if (cachelist.Count> 20 || (DateTime.Now - timeTemp).TotalSeconds > 2)
+                        if (cachelist.Count> 20 || (DateTime.Now - lastFlushTime).TotalSeconds > 2)
                         {
                             count = cachelist.Count;
                             if (count > 0)
                             {
-                                timeTemp = DateTime.Now;
+                                lastFlushTime = DateTime.Now;
                                 // If this insert throws, cachelist is not cleared, so the same
                                 // records are retried on the next pass after a 5 s pause.
                                 DBHandler.BatchInsertRecordData2DB(cachelist);
