@@ -136,10 +136,10 @@ namespace DorsaLor.View
             }
             else
             {
-                string old = ConfigUtil.getIPStr(reader.ReaderIP);
-                if (!old.Equals(reader.ReaderName))
+                string nameFromIP = ConfigUtil.getIPStr(reader.ReaderIP);
+                if (!nameFromIP.Equals(reader.ReaderName))
                 {
-                    reader.ReaderName = old;
+                    reader.ReaderName = nameFromIP;
                 }
             }
         }
