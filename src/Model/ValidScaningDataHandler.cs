@@ -399,8 +399,8 @@ namespace DorsaLor.Model
                       do
                       {
                           statusHandlerOld = statusHandlerTmp;
-                          RecordHandlerDelegate recordHandlerNew = (RecordHandlerDelegate)Delegate.Combine(statusHandlerOld, value);
-                          statusHandlerTmp = Interlocked.CompareExchange(ref this.statusHandler, recordHandlerNew, statusHandlerOld);
+                          RecordHandlerDelegate statusHandlerNew = (RecordHandlerDelegate)Delegate.Combine(statusHandlerOld, value);
+                          statusHandlerTmp = Interlocked.CompareExchange(ref this.statusHandler, statusHandlerNew, statusHandlerOld);
                       } while (statusHandlerTmp != statusHandlerOld);
 
                   }
@@ -412,8 +412,8 @@ namespace DorsaLor.Model
                       do
                       {
                           statusHandlerOld = statusHandlerTmp;
-                          RecordHandlerDelegate recordHandlerNew = (RecordHandlerDelegate)Delegate.Remove(statusHandlerOld, value);
-                          statusHandlerTmp = Interlocked.CompareExchange(ref this.statusHandler, recordHandlerNew, statusHandlerOld);
+                          RecordHandlerDelegate statusHandlerNew = (RecordHandlerDelegate)Delegate.Remove(statusHandlerOld, value);
+                          statusHandlerTmp = Interlocked.CompareExchange(ref this.statusHandler, statusHandlerNew, statusHandlerOld);
                       } while (statusHandlerTmp != statusHandlerOld);
                   }
               }
