@@ -308,8 +308,8 @@ namespace DorsaLor.Util
             {
                 // The epoch is shifted to local time so that a locally parsed scan time gives a
                 // UTC-based difference.
-                DateTime timeStamp = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                TimeSpan toNow = scanTime.Subtract(timeStamp);
+                DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+                TimeSpan toNow = scanTime.Subtract(epoch);
                 string t = toNow.Ticks.ToString();
                 // Dropping the last four digits of the 100 ns tick count turns it into
                 // milliseconds, for example 15,000,000 ticks for 1.5 s become "1500".
